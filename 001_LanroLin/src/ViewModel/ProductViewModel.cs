@@ -1,0 +1,57 @@
+using LanroLin.Model;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Acr.UserDialogs;
+
+namespace LanroLin.ViewModel
+{
+    public class ProductViewModel : BaseViewModel
+    {
+        ObservableCollection<Product> productItems;
+
+        public ObservableCollection<Product> ProductItems
+        {
+            get { return productItems; }
+            set { SetProperty(ref productItems, value); }
+        }
+
+        protected override async void OnLoadCommandExecute()
+        {
+            //loading page state
+            GroupProductsPage.Instance.StartRefresh();
+
+            string defen = "xxxxx";
+
+            //List for list view
+            ProductItems = new ObservableCollection<Product>(new List<Product>
+            {
+                new Product { Name = defen , IsBusy = true},
+                new Product { Name = defen , IsBusy = true},
+                new Product { Name = defen , IsBusy = true},
+                new Product { Name = defen , IsBusy = true},
+                new Product { Name = defen , IsBusy = true},
+                new Product { Name = defen , IsBusy = true}
+            });
+
+            IsBusy = true;
+
+            ProductItems = await new WebServices().GetGroupProducts(GroupProductsPage.Instance.GroupIndex, 0);
+
+            if (productItems!=null &&  productItems.Count > 1)
+            {
+                foreach(Product product in productItems)
+                {
+                    GroupProductsPage.Instance.temp.Add(product);
+                }
+            }
+
+            GroupProductsPage.Instance.products = productItems;
+
+            IsBusy = false;
+            GroupProductsPage.Instance.CheckRefresh();
+        }
+    }
+}
