@@ -37,7 +37,7 @@ namespace LanroLin
                     // The index is taken before navigating, so the edited product replaces the
                     // same slot in the cart.
                     int index = MainPage.Cart.IndexOf(p);
-                    var page = new ProductDetailsPage(p, parentPage: null, inCart: true);
+                    var page = new ProductDetailsPage(p, page: null, isEdit: true);
                     await Navigation.PushAsync(page);
                     // This waits until the details page completes its task, then this page pops
                     // it. A null result means nothing was changed.

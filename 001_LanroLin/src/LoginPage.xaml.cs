@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using InitiativesFitnes.Services;
 using System.Threading.Tasks;
 using System.Collections.ObjectModel;
 

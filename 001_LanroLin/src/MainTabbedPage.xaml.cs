@@ -7,7 +7,7 @@ using Xamarin.Forms.Xaml;
 namespace LanroLin
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class MainTabbedPage : TabbedPage
+    public partial class MainTabbedPage : Xamarin.Forms.TabbedPage
     {
         /// <summary>
         /// These static references are replaced each time a MainTabbedPage is constructed.

@@ -1,7 +1,5 @@
-using LanroLin.Constant;
 using LanroLin.Model;
 using LanroLin.Utils;
-using Rg.Plugins.Popup.Extensions;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Essentials;

@@ -6,10 +6,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Collections.ObjectModel;
 using LanroLin.Model;
-using LanroLin.Helpers;
 using Plugin.Connectivity;
-using FFImageLoading;
-using LanroLin.File.IOS;
 
 namespace LanroLin
 {

@@ -4,6 +4,8 @@ using System.IO;
 using System.Text;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(AndroidFileService))]
+
 
 namespace LanroLin.Droid
 {

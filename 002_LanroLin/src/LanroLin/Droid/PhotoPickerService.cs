@@ -3,13 +3,12 @@ using System.Threading.Tasks;
 using Android.Content;
 using Android.OS;
 using Android.Runtime;
-using Android.Views;
-using Android.Widget;
 using LanroLin.Droid;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms;
 using System.Resources;
-using Android.Content.Res; 
+
+[assembly: Dependency(typeof(PhotoPickerService))]
 
 namespace LanroLin.Droid
 {
