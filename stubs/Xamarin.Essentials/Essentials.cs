@@ -29,7 +29,7 @@ namespace Xamarin.Essentials
     {
         public static Task ComposeAsync(SmsMessage message)
         {
-            Device.OpenUri(new Uri("sms:" + Uri.EscapeDataString(message.Recipient) + "?body=" + Uri.EscapeDataString(message.Body ?? "")));
+            Device.OpenUri(new Uri("sms:" + message.Recipient + "?body=" + Uri.EscapeDataString(message.Body ?? "")));
             return Task.CompletedTask;
         }
     }

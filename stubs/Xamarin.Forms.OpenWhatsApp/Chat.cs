@@ -8,7 +8,7 @@ namespace Xamarin.Forms.OpenWhatsApp
     {
         public static void Open(string number, string message)
         {
-            Device.OpenUri(new Uri("whatsapp://send?phone=" + Uri.EscapeDataString(number) + "&text=" + Uri.EscapeDataString(message ?? "")));
+            Device.OpenUri(new Uri("whatsapp://send?phone=" + number + "&text=" + Uri.EscapeDataString(message ?? "")));
         }
     }
 }
