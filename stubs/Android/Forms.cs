@@ -62,6 +62,12 @@ namespace Xamarin.Forms.Platform.Android
         protected void LoadApplication(Application application)
         {
             this.application = application;
+            // A page gets its renderer as soon as it is added, as Android's navigation does.
+            application.DescendantAdded += (sender, e) =>
+            {
+                if (e.Element is Page page)
+                    page.IsPlatformEnabled = true;
+            };
             Looper.MainLooper.AddIdleHandler(() =>
             {
                 HeadlessRenderer.Frame(application);

@@ -121,6 +121,10 @@ namespace LanroLin.Tests
 
         public string WaitFor(params string[] texts) => Phone.WaitFor(texts);
 
+        /// <summary>Waits for the home tab with its groups and products loaded.</summary>
+        public string WaitForHome(bool loggedIn) => WaitFor(loggedIn ? "[LogImage: logout.png]" : "[LogImage: user.png]",
+            "GroupCollectionView:\n  1. مواد غذائية", "ProductsCollection:\n  1. أرز بسمتي", "tabs: 1 *الرئيسية*");
+
         public void Dispose()
         {
             Phone.Dispose();

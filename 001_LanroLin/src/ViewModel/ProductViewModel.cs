@@ -42,6 +42,7 @@ namespace LanroLin.ViewModel
 
             if (productItems!=null &&  productItems.Count > 1)
             {
+                GroupProductsPage.Instance.temp.Clear();
                 foreach(Product product in productItems)
                 {
                     GroupProductsPage.Instance.temp.Add(product);
