@@ -322,7 +322,7 @@ namespace Phone
         /// <summary>Waits until the screen stops changing (at most 15 s) and returns it.</summary>
         public string Settle()
         {
-            var screen = Screen();
+            var screen = Screen(false);
             var deadline = DateTime.UtcNow.AddSeconds(15);
             var stableSince = DateTime.UtcNow;
             while (DateTime.UtcNow < deadline && DateTime.UtcNow - stableSince < TimeSpan.FromMilliseconds(700))
