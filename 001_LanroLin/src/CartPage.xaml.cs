@@ -218,8 +218,10 @@ namespace LanroLin
             else if (result == "INVALID")
             {
                 await DisplayAlert("تنبيه", "بعض الأصناف نفذت كميتها قبل أن تتم عملية الارسال ،سيتم الأن حذفها من السلة", "ok");
-                // This empties only the in-memory cart, without writing the file.
+                // The emptied cart is saved too, so the removed items do not come back after a
+                // restart.
                 MainPage.Cart.Clear();
+                SerializeList(MainPage.Cart);
             }
             // When the tunnel is not found, the server list is refreshed. If the first entry's
             // address differs from the current one, it becomes the new address.

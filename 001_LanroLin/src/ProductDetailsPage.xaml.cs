@@ -154,7 +154,6 @@ namespace LanroLin
 
         private void Decrease_Clicked(object sender, EventArgs e)
         {
-            ContainerPicker.SelectedIndex = 1;
             if (QuantityText.Text.Trim().Equals("")) QuantityText.Text = "0";
 
             try
