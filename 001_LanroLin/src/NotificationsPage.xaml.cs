@@ -18,7 +18,6 @@ namespace LanroLin
         public NotificationsPage()
         {
             InitializeComponent();
-            NotificationsListView.ItemsSource = Notifications;
             // Clearing the selection lets the same row be tapped again without staying
             // highlighted.
             NotificationsListView.ItemTapped += delegate ( object sender , ItemTappedEventArgs itemm )
@@ -26,21 +25,18 @@ namespace LanroLin
                 ( sender as ListView ).SelectedItem = null;
             };
 
-            // Checked only once, at construction: if notifications arrive later, separators stay
-            // hidden and the empty-state image and label stay over the list.
-            if(Notifications.Count > 0)
-            {
-                NotificationsListView.SeparatorVisibility = SeparatorVisibility.Default;
-                NotificationImage.IsVisible = false;
-                NotificationTitle.IsVisible = false;
-            }
-
             
         }
 
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            // A login replaces the list, so it is bound again and the empty state checked each
+            // time the page shows.
+            NotificationsListView.ItemsSource = Notifications;
+            NotificationsListView.SeparatorVisibility = Notifications.Count > 0 ? SeparatorVisibility.Default : SeparatorVisibility.None;
+            NotificationImage.IsVisible = Notifications.Count == 0;
+            NotificationTitle.IsVisible = Notifications.Count == 0;
             if (Notifications.Count > 0)
             {
                 try
