@@ -13,8 +13,9 @@ namespace LanroLin.Tests
                     "ProductsCollection:\n  1. أرز بسمتي", "  10. فاصوليا بيضاء");
                 session.WaitFor("CommercialsListView <2/3>: توصيل مجاني للطلبات الكبيرة");
 
+                int asked = session.Server.Answered("/GetCommercials");
                 session.Do("refresh Refresher");
-                Assert.Contains("  1. xxxxx", session.Phone.Screen());
+                session.Phone.WaitFor(s => session.Server.Answered("/GetCommercials") > asked, 30, "the commercials asked again");
                 var reloaded = session.WaitFor("ProductsCollection:\n  1. أرز بسمتي", "GroupCollectionView:\n  1. مواد غذائية");
                 Assert.DoesNotContain("xxxxx", reloaded);
             }
@@ -32,8 +33,9 @@ namespace LanroLin.Tests
                 Assert.Equal("it can't be pulled now", session.Phone.Do("refresh Refresher"));
                 session.Do("scroll GroupsListView 8");
                 session.Do("scroll GroupsListView 1");
+                int asked = session.Server.Answered("/GetGroups/");
                 session.Do("refresh Refresher");
-                Assert.Contains("  1. xxxxx", session.Phone.Screen());
+                session.Phone.WaitFor(s => session.Server.Answered("/GetGroups/") > asked, 30, "the groups asked again");
                 session.WaitFor("GroupsListView:\n  1. مواد غذائية", "(rows 1-6 of 8)");
 
                 session.Do("type searchBar مش");

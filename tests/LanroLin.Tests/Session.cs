@@ -28,6 +28,8 @@ namespace LanroLin.Tests
             var configuration = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')));
             var dll = Path.Combine(root, "stubs", "ShopServer", "bin", configuration, "net10.0", "ShopServer.dll");
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, WorkingDirectory = Path.GetDirectoryName(dll) };
+            // Each request the server finishes is logged, so a test can tell that the app asked again.
+            start.Environment["Logging__LogLevel__Microsoft.AspNetCore.Hosting.Diagnostics"] = "Information";
             foreach (var arg in new[] { dll, "--urls", "http://127.0.0.1:0" })
                 start.ArgumentList.Add(arg);
             process = Process.Start(start);
@@ -62,6 +64,9 @@ namespace LanroLin.Tests
                     return string.Join("\n", output);
             }
         }
+
+        /// <summary>How many requests for a path the server has answered.</summary>
+        public int Answered(string path) => Output.Split('\n').Count(line => line.Contains("Request finished") && line.Contains(path));
 
         public void Dispose()
         {
