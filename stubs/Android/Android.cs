@@ -32,8 +32,6 @@ namespace Android.App
     {
         public ContentResolver ContentResolver { get; } = new ContentResolver();
 
-        public bool IsFinishing { get; private set; }
-
         /// <summary>
         /// Starts the assembly's launcher activity (the one marked MainLauncher) on the main Looper,
         /// as Android's launcher does.
@@ -73,7 +71,6 @@ namespace Android.App
 
         public void Finish()
         {
-            IsFinishing = true;
             Looper.MainLooper.Quit();
         }
     }

@@ -27,19 +27,16 @@ namespace Xamarin.Forms
     {
         static readonly object subscriber = new object();
 
-        public static Context Context { get; private set; }
-
-        public static bool IsInitialized { get; private set; }
+        static bool subscribed;
 
         public static void Init(Context activity, Bundle bundle)
         {
-            Context = activity;
             Device.SetIdiom(TargetIdiom.Phone);
             Device.PlatformServices = new HeadlessPlatformServices(Looper.MainLooper);
             Device.Info = new PhoneDeviceInfo();
             Ticker.SetDefault(new LooperTicker(Looper.MainLooper));
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
-            if (!IsInitialized)
+            if (!subscribed)
             {
                 MessagingCenter.Subscribe<Page, AlertArguments>(subscriber, Page.AlertSignalName, (page, args) =>
                     SystemUI.ShowDialog(new SystemUI.Dialog(args.Title, args.Message, new[] { args.Accept, args.Cancel },
@@ -48,7 +45,7 @@ namespace Xamarin.Forms
                     SystemUI.ShowDialog(new SystemUI.Dialog(args.Title, null,
                         args.Buttons.Concat(new[] { args.Destruction, args.Cancel }), args.SetResult)));
             }
-            IsInitialized = true;
+            subscribed = true;
         }
     }
 }

@@ -13,7 +13,6 @@ namespace Android.OS
         readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
         readonly Thread thread;
         readonly List<Func<bool>> idleHandlers = new List<Func<bool>>();
-        int busy;
 
         Looper()
         {
@@ -28,9 +27,6 @@ namespace Android.OS
         public Exception Crash { get; private set; }
 
         public bool IsRunning { get; private set; }
-
-        /// <summary>True while no work is queued or running.</summary>
-        public bool IsIdle => queue.Count == 0 && Volatile.Read(ref busy) == 0;
 
         public static Looper PrepareMainLooper()
         {
@@ -101,7 +97,6 @@ namespace Android.OS
 
         void Run(Action action)
         {
-            Interlocked.Increment(ref busy);
             try
             {
                 action();
@@ -112,10 +107,6 @@ namespace Android.OS
                 Console.Error.WriteLine("FATAL EXCEPTION: main");
                 Console.Error.WriteLine(e);
                 Quit();
-            }
-            finally
-            {
-                Interlocked.Decrement(ref busy);
             }
         }
 
@@ -129,30 +120,6 @@ namespace Android.OS
             }
 
             public override void Post(SendOrPostCallback d, object state) => looper.Post(() => d(state));
-
-            public override void Send(SendOrPostCallback d, object state)
-            {
-                if (Thread.CurrentThread == looper.thread)
-                {
-                    d(state);
-                    return;
-                }
-                using (var done = new ManualResetEventSlim())
-                {
-                    looper.Post(() =>
-                    {
-                        try
-                        {
-                            d(state);
-                        }
-                        finally
-                        {
-                            done.Set();
-                        }
-                    });
-                    done.Wait();
-                }
-            }
 
             public override SynchronizationContext CreateCopy() => this;
         }

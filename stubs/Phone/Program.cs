@@ -17,7 +17,7 @@ namespace Phone
             Console.WriteLine(Help);
             using (var phone = Phone.Launch(Path.GetFullPath(data)))
             {
-                Console.WriteLine(phone.Screen());
+                Console.WriteLine(phone.WaitFor(s => s.StartsWith("== ") || !phone.IsRunning, 30, "the first page"));
                 Console.Write(phone.Settle());
                 string line;
                 while (phone.IsRunning && (line = Console.ReadLine()) != null)

@@ -1,14 +1,14 @@
-// Stand-in for the Xamarin.CommunityToolkit package (not served). The app only calls XCT.Init, whose
-// work is to make the platform load this assembly; calling it is enough.
+// Stand-in for the Xamarin.CommunityToolkit package (not served). The app only calls XCT.Init.
 namespace Xamarin.CommunityToolkit.Helpers
 {
     public static class XCT
     {
-        public static bool IsInitialized { get; private set; }
-
+        /// <summary>
+        /// The toolkit's Init only makes the platform project reference, and so load, this
+        /// assembly; the call is all it takes.
+        /// </summary>
         public static void Init()
         {
-            IsInitialized = true;
         }
     }
 }

@@ -134,6 +134,14 @@ namespace LanroLin.Tests
         {
             Phone.Dispose();
             Server.Dispose();
+            try
+            {
+                Directory.Delete(Phone.DataFolder, true);
+            }
+            catch (IOException)
+            {
+                // A late write of the closed app; the folder is in the temp folder anyway.
+            }
         }
     }
 }
