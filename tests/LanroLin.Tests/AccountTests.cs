@@ -5,16 +5,6 @@ namespace LanroLin.Tests
 {
     public class AccountTests
     {
-        static void LogIn(Session session, string username, string password, bool stay)
-        {
-            session.WaitFor("(LoginPage)");
-            session.Do("type Username " + username);
-            session.Do("type Password " + password);
-            if (stay)
-                session.Do("check KeepLoginSwitch");
-            session.Do("tap تسجيل الدخول");
-        }
-
         [Fact]
         public void LoginReturnsHomeWithLogoutAndNotificationsAndKeepsTheLoginWhenAsked()
         {
@@ -22,7 +12,7 @@ namespace LanroLin.Tests
             {
                 session.WaitForHome(false);
                 session.Do("tap LogImage");
-                LogIn(session, "ali", "1234", true);
+                session.LogIn("ali", "1234", true);
                 var home = session.WaitForHome(true);
                 Assert.Contains("3 الاشعارات (2)", home);
                 Assert.Contains("\"Username\":\"ali\"", File.ReadAllText(Path.Combine(session.Documents, "User.txt")));
@@ -100,7 +90,7 @@ namespace LanroLin.Tests
                 session.Do("tap تسجيل");
                 session.WaitFor("alert: تنبيه | تم تسجيل طلبك وسيتم تفعيل حسابك خلال 24 ساعة | [ok]");
                 session.Do("answer ok");
-                LogIn(session, "omar", "5555", false);
+                session.LogIn("omar", "5555", false);
                 session.WaitForHome(true);
             }
         }
@@ -141,7 +131,7 @@ namespace LanroLin.Tests
                 Assert.Contains("-\nالسعر :", guest);
                 session.Do("tap اضافة");
                 session.WaitFor("(LoginPage)", "toast: يرجى تسجيل الدخول قبل الاستمرار");
-                LogIn(session, "ali", "1234", false);
+                session.LogIn("ali", "1234", false);
                 session.WaitFor("(ProductDetailsPage)", "حبة: 2.75 دينار / كرتون: 30.25 دينار\nالسعر :");
             }
         }

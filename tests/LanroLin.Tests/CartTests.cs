@@ -174,9 +174,7 @@ namespace LanroLin.Tests
                 session.Do("tab 2");
                 session.Do("tap ارسال الفاتورة");
                 session.WaitFor("(LoginPage)", "toast: يرجى تسجيل الدخول قبل الاستمرار");
-                session.Do("type Username ali");
-                session.Do("type Password 1234");
-                session.Do("tap تسجيل الدخول");
+                session.LogIn("ali", "1234", false);
                 session.WaitFor("(CartPage)", "  1. أرز بسمتي");
             }
         }

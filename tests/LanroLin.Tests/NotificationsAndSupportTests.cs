@@ -16,11 +16,7 @@ namespace LanroLin.Tests
                 session.WaitFor("(NotificationsPage)", "NotificationsListView: (empty)", Empty);
                 session.Do("tab 1");
                 session.Do("tap LogImage");
-                session.WaitFor("(LoginPage)");
-                session.Do("type Username ali");
-                session.Do("type Password 1234");
-                session.Do("check KeepLoginSwitch");
-                session.Do("tap تسجيل الدخول");
+                session.LogIn("ali", "1234", true);
                 session.WaitForHome(true);
                 session.WaitFor("3 الاشعارات (2)");
 

@@ -126,6 +126,17 @@ namespace LanroLin.Tests
 
         public string WaitFor(params string[] texts) => Phone.WaitFor(texts);
 
+        /// <summary>Fills in the login page that the screen shows and taps its button.</summary>
+        public void LogIn(string username, string password, bool stay)
+        {
+            WaitFor("(LoginPage)");
+            Do("type Username " + username);
+            Do("type Password " + password);
+            if (stay)
+                Do("check KeepLoginSwitch");
+            Do("tap تسجيل الدخول");
+        }
+
         /// <summary>Waits for the home tab with its groups and products loaded.</summary>
         public string WaitForHome(bool loggedIn) => WaitFor(loggedIn ? "[LogImage: logout.png]" : "[LogImage: user.png]",
             "GroupCollectionView:\n  1. مواد غذائية", "ProductsCollection:\n  1. أرز بسمتي", "tabs: 1 *الرئيسية*");
