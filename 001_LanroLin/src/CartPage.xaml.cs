@@ -125,6 +125,10 @@ namespace LanroLin
                 TotalText.Text = "0";
                 MainTabbedPage.Instance.ReturnHome();
             }
+            else
+            {
+                TotalText.Text = MainPage.Cart.Sum(p => float.Parse(p.Total.Split(' ')[0])).ToString() + " دينار";
+            }
             MainTabbedPage.CartInstance.SetBadgeText(MainPage.Cart.Count.ToString());
         }
 
@@ -199,7 +203,7 @@ namespace LanroLin
                 i.DeviceName = Xamarin.Essentials.DeviceInfo.Manufacturer + " " + Xamarin.Essentials.DeviceInfo.Name;
                 i.Item_No = p.Item_No;
                 i.ItemDetails_No = p.ItemDetails_No;
-                i.Time = DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss");
+                i.Time = DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss");
                 i.QuantitySold = p.QuantitySold;
                 i.ChargeValue = p.Charge_Value;
                 invoices.Add(i);
@@ -222,6 +226,9 @@ namespace LanroLin
                 // restart.
                 MainPage.Cart.Clear();
                 SerializeList(MainPage.Cart);
+                MySendButton.IsEnabled = false;
+                TotalText.Text = "0";
+                MainTabbedPage.CartInstance.SetBadgeText(MainPage.Cart.Count.ToString());
             }
             // When the tunnel is not found, the server list is refreshed. If the first entry's
             // address differs from the current one, it becomes the new address.
@@ -238,6 +245,7 @@ namespace LanroLin
                         {
                             isChecked = true;
                             await ExecuteSendInvoice();
+                            return;
                         }
                         await DisplayAlert("تنبيه", "المنظومة غير متصلة بالانترنت حاليا. \n حاول لاحقا", "ok");
                     }

@@ -83,7 +83,8 @@ namespace LanroLin
 					currentIndex++;
 					// Kept so that clearing the search can restore the browsing offset to where
 					// paging of the full list stopped.
-					currentTempIndex = currentIndex;
+					if (!isByName)
+						currentTempIndex = currentIndex;
 					// Setting IsRefreshing raises RefreshView_Refreshing. isRange makes that
 					// handler skip LoadCommand while a page is being appended.
 					isRange = true;
@@ -102,6 +103,7 @@ namespace LanroLin
 
 		public async Task GetProductsRangeByName(string keyword)
 		{
+			this.keyword = keyword;
 			// Cancels a pending token before starting a new request. The token is only read here,
 			// not created.
 			if(Cts != null && !Cts.IsCancellationRequested)
@@ -121,9 +123,9 @@ namespace LanroLin
 					ProductsListView.ItemsSource = products;
 				}
 
-				// A name search replaces the list rather than appending, because
-				// ExecuteGetProductsRangeByName always requests from offset 0.
-				products.Clear();
+				// A new name search (from offset 0) replaces the list; its next pages are appended.
+				if (currentIndex == 0)
+					products.Clear();
 				foreach (var p in rangeList)
 					products.Add(p);
 			}
@@ -137,7 +139,6 @@ namespace LanroLin
 
 		private async Task<bool> ExecuteGetProductsRangeByName(string keyword)
 		{
-			currentIndex = 0;
 			rangeList = await services.GetGroupProductsByName(this.GroupIndex, keyword, currentIndex);
 
 			if (rangeList == null)
@@ -440,6 +441,8 @@ namespace LanroLin
 		private async void searchBar_SearchButtonPressed(object sender, EventArgs e)
 		{
 			ProductsListView.BeginRefresh();
+
+			currentIndex = 0;
 
 			var k = searchBar.Text;
 			if (!k.Trim().Equals(""))

@@ -170,6 +170,11 @@ namespace LanroLin
 
         void SearchBar_OnTextChanged(object sender, TextChangedEventArgs e)
         {
+            // Nothing is filtered while the groups have not loaded.
+            if (groupsList == null)
+            {
+                return;
+            }
             GroupsListView.BeginRefresh();
             string keyword = searchBar.Text;
 
@@ -177,7 +182,6 @@ namespace LanroLin
             // lowering both sides.
             if (!keyword.Trim().Equals(""))
             {
-                // Throws if groupsList is still null when text is typed before loading finishes.
                 GroupsListView.ItemsSource = groupsList.FindAll(s => s.Group_Name.ToLower().Contains(keyword.ToLower()));
             }
             else

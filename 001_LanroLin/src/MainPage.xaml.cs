@@ -212,8 +212,8 @@ namespace LanroLin
         {
             var phone = "218900000000";
             // Numbers are normalized to the +218 form. A leading "00218" becomes "+218", a leading
-            // 0 becomes "+218", and a number without a prefix has "+218" prepended. The original
-            // string is passed as the second argument.
+            // 0 becomes "+218", a leading "218" gets only the "+", and a number without a prefix
+            // has "+218" prepended. The original string is passed as the second argument.
             if (phone.Contains("00218"))
             {
                 phone = App.ReplaceFirst(phone, "00218", "+218");
@@ -228,7 +228,7 @@ namespace LanroLin
                 }
                 else
                 {
-                    Xamarin.Forms.OpenWhatsApp.Chat.Open(phone.Insert(0, "+218"), phone);
+                    Xamarin.Forms.OpenWhatsApp.Chat.Open(phone.Insert(0, phone.StartsWith("218") ? "+" : "+218"), phone);
                 }
             }
             else
@@ -653,10 +653,11 @@ namespace LanroLin
                     AutoReset = true,
                     Enabled = true
                 };
-                // Elapsed runs on a thread-pool thread, not the UI thread. carouselIndex is the
-                // next slide to show; after the last slide it wraps to 0 and the next tick shows
-                // slide 1. With 3 commercials the ticks scroll to 1, 2, then 0, then 1 again.
-                TimerObj.Elapsed += (object sender, ElapsedEventArgs e) =>
+                // Elapsed runs on a thread-pool thread, so each tick moves to the UI thread before it
+                // touches the carousel. carouselIndex is the next slide to show; after the last slide
+                // it wraps to 0 and the next tick shows slide 1. With 3 commercials the ticks scroll
+                // to 1, 2, then 0, then 1 again.
+                TimerObj.Elapsed += (object sender, ElapsedEventArgs e) => Device.BeginInvokeOnMainThread(() =>
                 {
                     if (commercials != null)
                     {
@@ -682,7 +683,7 @@ namespace LanroLin
                     {
                         TimerObj.Stop();
                     }
-                };
+                });
                 TimerObj.Start();
             }
             else

@@ -22,9 +22,8 @@ namespace LanroLin {
 
         async void Register(object sender, EventArgs e) {
 
-            // Only null is checked here, so a field that was typed in and then cleared passes as
-            // an empty string.
-            if (Username.Text == null || Password.Text == null || Email.Text == null || Phone.Text == null || Company.Text==null) {
+            // A field that was typed in and then cleared, or holds only spaces, counts as empty.
+            if (string.IsNullOrWhiteSpace(Username.Text) || string.IsNullOrWhiteSpace(Password.Text) || string.IsNullOrWhiteSpace(Email.Text) || string.IsNullOrWhiteSpace(Phone.Text) || string.IsNullOrWhiteSpace(Company.Text)) {
 
                 var toastConfig = new ToastConfig("يرجى ملئ جميع الحقول");
                 toastConfig.SetDuration(1500);

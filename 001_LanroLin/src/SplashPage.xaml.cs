@@ -35,7 +35,12 @@ namespace LanroLin
                     await Task.Delay(100);
                     if (!await App.IsConnected())
                     {
-                        await DisplayAlert("تنبيه", App.errorMessage, "ok");
+                        // The alert is shown on the main thread, and its ok tries again.
+                        Device.BeginInvokeOnMainThread(async () =>
+                            {
+                                await DisplayAlert("تنبيه", App.errorMessage, "ok");
+                                ContinueWork();
+                            });
                         return;
                     }
                     if (await ExecuteLogin())
@@ -91,10 +96,7 @@ namespace LanroLin
             var result = await new WebServices().Login(App.user.Username, App.user.Password);
             if (result == null)
             {
-                Device.BeginInvokeOnMainThread(() =>
-                {
-                    DisplayAlert("تنبيه", "حدث خطأ أثناء الاتصال", "اعادة المحاولة", "الغاء"); 
-                });
+                ErrorMessage = "حدث خطأ أثناء الاتصال";
                 return false;
             }
             // A non-null Msg marks a failed login. Only a reply without Msg replaces App.user. Any

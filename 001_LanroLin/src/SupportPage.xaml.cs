@@ -56,8 +56,8 @@ namespace LanroLin
                     else
                     {
                         // Insert returns a new string, so the item keeps its number and the prefix
-                        // is added again on each tap.
-                        OpenWhatsApp.Chat.Open(support.Phone.Insert(0, "+218"), "");
+                        // is added again on each tap. A number that starts with 218 gets only the "+".
+                        OpenWhatsApp.Chat.Open(support.Phone.Insert(0, support.Phone.StartsWith("218") ? "+" : "+218"), "");
                     }
                     
                 }

@@ -21,7 +21,7 @@ namespace LanroLin
     public class WebServices
     {
         // IP AND PORT ADDRESS TO SERVER
-        public static string SERVER_ADDRESS = "http://shop-server.*.example";
+        public static string SERVER_ADDRESS = "https://shop-server.*.example";
         private string errormsg = "";
         const string activities = "activities.txt";
         public WebServices()
@@ -91,7 +91,7 @@ namespace LanroLin
             try
             {
                 ObservableCollection<Product> products = new ObservableCollection<Product>();
-                string url = SERVER_ADDRESS.Replace("*", "eu.ngrok") + "/api/shopping/productsgroups/GetGroupProductsByName/" + group_No + "/" + keyword +
+                string url = SERVER_ADDRESS.Replace("*", "eu.ngrok") + "/api/shopping/productsgroups/GetGroupProductsByName/" + group_No + "/" + Uri.EscapeDataString(keyword) +
                            "/" + index;
 
                 var httpClient = new HttpClient();

@@ -1,7 +1,8 @@
 // Stand-in for Xamarin.Forms.Platform.Android: Forms.Init installs a headless platform on the main
 // Looper instead of Android's renderers. It runs Device's main-thread work and timers, hands alerts and
 // action sheets to SystemUI, enables the pages that are shown and tells them when they appear and
-// disappear, shows each ListView's rows as a screen of them scrolls, and turns carousels as asked.
+// disappear, shows each ListView's rows as a screen of them scrolls, and turns carousels as asked
+// from the main thread.
 // Nothing is drawn: the stand-in phone (stubs/Phone) prints what the pages hold.
 using System;
 using System.Collections.Generic;
@@ -152,7 +153,13 @@ namespace Xamarin.Forms.Platform.Android
                 else if (element is CarouselView carousel && !carousels.TryGetValue(carousel, out _))
                 {
                     carousels.Add(carousel, null);
-                    carousel.ScrollToRequested += (sender, e) => Looper.MainLooper.Post(() => carousel.Position = e.Index);
+                    carousel.ScrollToRequested += (sender, e) =>
+                    {
+                        // As on Android, a view is touched only from the main thread.
+                        if (Thread.CurrentThread != Looper.MainLooper.Thread)
+                            throw new InvalidOperationException("Only the original thread that created a view hierarchy can touch its views.");
+                        Looper.MainLooper.Post(() => carousel.Position = e.Index);
+                    };
                 }
             }
         }

@@ -43,10 +43,14 @@ namespace LanroLin.Tests
         }
 
         [Fact]
-        public void ASavedLoginLogsInAtTheStart()
+        public void ASavedLoginLogsInAtTheStartOnceTheNetworkIsBack()
         {
             using (var session = new Session(Session.SavedLogin))
             {
+                session.Do("network off");
+                session.WaitFor("(SplashPage)", "alert: تنبيه | لا يوجد اتصال بالانترنت | [ok]");
+                session.Do("network on");
+                session.Do("answer ok");
                 var home = session.WaitForHome(true);
                 Assert.Contains("3 الاشعارات (2)", home);
             }

@@ -47,6 +47,20 @@ namespace LanroLin.Tests
         }
 
         [Fact]
+        public void SearchingGroupsThatDidNotLoadKeepsThePage()
+        {
+            using (var session = new Session(Session.SavedLogin))
+            {
+                session.WaitForHome(true);
+                session.Server.Dispose();
+                session.Do("tap عرض جميع المجموعات");
+                session.WaitFor("(GroupsPage)");
+                session.Do("type searchBar مش");
+                session.WaitFor("(GroupsPage)");
+            }
+        }
+
+        [Fact]
         public void GroupProductsPageInTensSearchByNameAndRestoreWhenCleared()
         {
             using (var session = new Session(Session.SavedLogin))
@@ -55,6 +69,10 @@ namespace LanroLin.Tests
                 session.Do("item GroupCollectionView 1");
                 session.WaitFor("== مواد غذائية (GroupProductsPage) ==", "(rows 1-6 of 10)");
 
+                session.Do("type searchBar ر");
+                session.WaitFor("ProductsListView:\n  1. أرز بسمتي\n  2. سكر أبيض", "(rows 1-6 of 10)");
+                session.Do("scroll ProductsListView 10");
+                session.WaitFor("(rows 5-10 of 13)");
                 session.Do("type searchBar زيت");
                 var found = session.WaitFor("ProductsListView:\n  1. زيت زيتون\n  2. زيت ذرة\n");
                 Assert.DoesNotContain("3. ", found);

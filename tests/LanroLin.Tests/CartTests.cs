@@ -95,7 +95,7 @@ namespace LanroLin.Tests
                 session.WaitFor("(CartPage)", "toast: تم تعديل الصنف", "  1. أرز بسمتي | كرتون | العبوة: | 2 | الكمية: | 44 | الاجمالي:", "52.25 دينار");
 
                 session.Do("menu ProductsListView 2 حذف");
-                var left = session.WaitFor("2 *السلة* (1)");
+                var left = session.WaitFor("2 *السلة* (1)", "44 دينار");
                 Assert.DoesNotContain("سكر أبيض", left);
 
                 session.Restart();
@@ -146,7 +146,7 @@ namespace LanroLin.Tests
                 SendInvoice(session, "");
                 session.WaitFor("alert: تنبيه | بعض الأصناف نفذت كميتها قبل أن تتم عملية الارسال ،سيتم الأن حذفها من السلة | [ok]");
                 session.Do("answer ok");
-                session.WaitFor("(CartPage)", "ProductsListView: (empty)");
+                session.WaitFor("(CartPage)", "ProductsListView: (empty)", "2 *السلة* (0)");
                 Assert.Equal("[]", Cart(session).Trim());
                 session.Restart();
                 session.WaitForHome(true);

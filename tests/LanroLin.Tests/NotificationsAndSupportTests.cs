@@ -46,13 +46,14 @@ namespace LanroLin.Tests
                 session.Do("network on");
 
                 session.Do("tap whatsapp.png");
-                session.WaitFor("(SupportPage)", "  4. 925551234 | رقم الهاتف | [WhatsApp] | [رسالة نصية]");
+                session.WaitFor("(SupportPage)", "  5. 218956789012 | رقم الهاتف | [WhatsApp] | [رسالة نصية]");
                 session.Do("tap رسالة نصية 2");
                 session.WaitFor("opened: sms:00218923456789?body=");
-                for (int row = 1; row <= 4; row++)
+                for (int row = 1; row <= 5; row++)
                     session.Do("tap WhatsApp " + row);
                 session.WaitFor("opened: whatsapp://send?phone=+218912345678&text=\n", "opened: whatsapp://send?phone=+218923456789&text=\n",
-                    "opened: whatsapp://send?phone=+218945678901&text=\n", "opened: whatsapp://send?phone=+218925551234&text=\n");
+                    "opened: whatsapp://send?phone=+218945678901&text=\n", "opened: whatsapp://send?phone=+218925551234&text=\n",
+                    "opened: whatsapp://send?phone=+218956789012&text=\n");
             }
         }
     }

@@ -106,7 +106,7 @@ namespace LanroLin.Tests
             App.user = new User();
             MainPage.Cart = null;
             NotificationsPage.Notifications = new ObservableCollection<Notification>();
-            WebServices.SERVER_ADDRESS = "http://shop-server.*.example";
+            WebServices.SERVER_ADDRESS = "https://shop-server.*.example";
             Phone = global::Phone.Phone.Launch(data);
         }
 

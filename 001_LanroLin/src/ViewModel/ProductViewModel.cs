@@ -40,7 +40,7 @@ namespace LanroLin.ViewModel
 
             ProductItems = await new WebServices().GetGroupProducts(GroupProductsPage.Instance.GroupIndex, 0);
 
-            if (productItems!=null &&  productItems.Count > 1)
+            if (productItems!=null &&  productItems.Count > 0)
             {
                 GroupProductsPage.Instance.temp.Clear();
                 foreach(Product product in productItems)
