@@ -223,7 +223,7 @@ namespace LanroLin
             {
                 await DisplayAlert("تنبيه", "بعض الأصناف نفذت كميتها قبل أن تتم عملية الارسال ،سيتم الأن حذفها من السلة", "ok");
                 // The emptied cart is saved too, so the removed items do not come back after a
-                // restart.
+                // restart, and sending, the total and the badge follow it.
                 MainPage.Cart.Clear();
                 SerializeList(MainPage.Cart);
                 MySendButton.IsEnabled = false;
