@@ -104,6 +104,8 @@ namespace LanroLin
 		public async Task GetProductsRangeByName(string keyword)
 		{
 			this.keyword = keyword;
+			// Taken before the request, because scrolling may change currentIndex while it runs.
+			var isNewSearch = currentIndex == 0;
 			// Cancels a pending token before starting a new request. The token is only read here,
 			// not created.
 			if(Cts != null && !Cts.IsCancellationRequested)
@@ -124,7 +126,7 @@ namespace LanroLin
 				}
 
 				// A new name search (from offset 0) replaces the list; its next pages are appended.
-				if (currentIndex == 0)
+				if (isNewSearch)
 					products.Clear();
 				foreach (var p in rangeList)
 					products.Add(p);

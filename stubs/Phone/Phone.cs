@@ -281,7 +281,8 @@ namespace Phone
         static List<(int index, Cell cell)> RowsOnScreen(ListView list)
         {
             var items = list.TemplatedItems;
-            int first = HeadlessRenderer.FirstRow(list);
+            // Kept inside the list, as the renderer does when the list has shrunk since it last drew.
+            int first = Math.Max(0, Math.Min(HeadlessRenderer.FirstRow(list), items.Count - HeadlessRenderer.RowsOnScreen));
             var rows = new List<(int, Cell)>();
             for (int i = first; i < Math.Min(items.Count, first + HeadlessRenderer.RowsOnScreen); i++)
                 rows.Add((i, items[i]));

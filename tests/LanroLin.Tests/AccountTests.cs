@@ -13,8 +13,8 @@ namespace LanroLin.Tests
                 session.WaitForHome(false);
                 session.Do("tap LogImage");
                 session.LogIn("ali", "1234", true);
-                var home = session.WaitForHome(true);
-                Assert.Contains("3 الاشعارات (2)", home);
+                session.WaitForHome(true);
+                session.WaitFor("3 الاشعارات (2)");
                 Assert.Contains("\"Username\":\"ali\"", File.ReadAllText(Path.Combine(session.Documents, "User.txt")));
             }
         }
@@ -51,8 +51,8 @@ namespace LanroLin.Tests
                 session.WaitFor("(SplashPage)", "alert: تنبيه | لا يوجد اتصال بالانترنت | [ok]");
                 session.Do("network on");
                 session.Do("answer ok");
-                var home = session.WaitForHome(true);
-                Assert.Contains("3 الاشعارات (2)", home);
+                session.WaitForHome(true);
+                session.WaitFor("3 الاشعارات (2)");
             }
         }
 

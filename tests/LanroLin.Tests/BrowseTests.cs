@@ -70,9 +70,9 @@ namespace LanroLin.Tests
                 session.WaitFor("== مواد غذائية (GroupProductsPage) ==", "(rows 1-6 of 10)");
 
                 session.Do("type searchBar ر");
-                session.WaitFor("ProductsListView:\n  1. أرز بسمتي\n  2. سكر أبيض", "(rows 1-6 of 10)");
+                session.WaitFor("ProductsListView:\n  1. أرز بسمتي\n  2. سكر أبيض\n  3. زيت ذرة", "(rows 1-6 of 10)");
                 session.Do("scroll ProductsListView 10");
-                session.WaitFor("(rows 5-10 of 13)");
+                session.WaitFor("  10. زعتر", "(rows 5-10 of 13)");
                 session.Do("type searchBar زيت");
                 var found = session.WaitFor("ProductsListView:\n  1. زيت زيتون\n  2. زيت ذرة\n");
                 Assert.DoesNotContain("3. ", found);
