@@ -184,15 +184,16 @@ namespace Xamarin.Forms.Platform.Android
             ShowRows(list);
         }
 
-        /// <summary>The index of the first row on the screen.</summary>
-        public static int FirstRow(ListView list) => viewports.GetValue(list, _ => new Viewport()).First;
+        /// <summary>The index of the first row on the screen, kept inside the list if it has shrunk.</summary>
+        public static int FirstRow(ListView list) =>
+            Math.Max(0, Math.Min(viewports.GetValue(list, _ => new Viewport()).First, list.TemplatedItems.Count - RowsOnScreen));
 
         static void ShowRows(ListView list)
         {
             var viewport = viewports.GetValue(list, _ => new Viewport());
             var items = list.TemplatedItems;
             int count = items.Count;
-            viewport.First = Math.Max(0, Math.Min(viewport.First, count - RowsOnScreen));
+            viewport.First = FirstRow(list);
             var cells = new List<Cell>();
             for (int i = viewport.First; i < Math.Min(count, viewport.First + RowsOnScreen); i++)
                 cells.Add(items[i]);

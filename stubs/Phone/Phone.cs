@@ -281,8 +281,7 @@ namespace Phone
         static List<(int index, Cell cell)> RowsOnScreen(ListView list)
         {
             var items = list.TemplatedItems;
-            // Kept inside the list, as the renderer does when the list has shrunk since it last drew.
-            int first = Math.Max(0, Math.Min(HeadlessRenderer.FirstRow(list), items.Count - HeadlessRenderer.RowsOnScreen));
+            int first = HeadlessRenderer.FirstRow(list);
             var rows = new List<(int, Cell)>();
             for (int i = first; i < Math.Min(items.Count, first + HeadlessRenderer.RowsOnScreen); i++)
                 rows.Add((i, items[i]));
