@@ -20,18 +20,18 @@ namespace LanroLin.ViewModel
         {
             GroupsPage.Instance.StartRefresh();
 
-            string defen = "xxxxx";
+            string placeholder = "xxxxx";
 
             //List for list view
-            GroupItems = new List<Group>(new List<Group>
+            GroupItems = new List<Group>
             {
-                new Group {Group_Name = defen , IsBusy = true},
-                new Group {Group_Name = defen , IsBusy = true},
-                new Group {Group_Name = defen , IsBusy = true},
-                new Group {Group_Name = defen , IsBusy = true},
-                new Group {Group_Name = defen , IsBusy = true},
-                new Group {Group_Name = defen , IsBusy = true}
-            });
+                new Group {Group_Name = placeholder , IsBusy = true},
+                new Group {Group_Name = placeholder , IsBusy = true},
+                new Group {Group_Name = placeholder , IsBusy = true},
+                new Group {Group_Name = placeholder , IsBusy = true},
+                new Group {Group_Name = placeholder , IsBusy = true},
+                new Group {Group_Name = placeholder , IsBusy = true}
+            };
 
             IsBusy = true;               
 

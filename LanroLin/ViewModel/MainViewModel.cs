@@ -37,33 +37,33 @@ namespace LanroLin.ViewModel
             //page is loading content
             MainPage.Instance.StartRefresh();
 
-            string defen = "xxxxx";
+            string placeholder = "xxxxx";
 
             //List for list view
-            CommercialItems = new List<Commercial>(new List<Commercial>
+            CommercialItems = new List<Commercial>
             {
-                new Commercial {Discription = defen , IsBusy = true},
-                new Commercial {Discription = defen , IsBusy = true},
-                new Commercial {Discription = defen , IsBusy = true}
-            });
+                new Commercial {Discription = placeholder , IsBusy = true},
+                new Commercial {Discription = placeholder , IsBusy = true},
+                new Commercial {Discription = placeholder , IsBusy = true}
+            };
 
-            ProductItems = new ObservableCollection<Product>(new ObservableCollection<Product>
+            ProductItems = new ObservableCollection<Product>
             {
-                new Product { Name = defen , IsBusy = true},
-                new Product { Name = defen , IsBusy = true},
-                new Product { Name = defen , IsBusy = true},
-                new Product { Name = defen , IsBusy = true}
-            });
+                new Product { Name = placeholder , IsBusy = true},
+                new Product { Name = placeholder , IsBusy = true},
+                new Product { Name = placeholder , IsBusy = true},
+                new Product { Name = placeholder , IsBusy = true}
+            };
 
-            GroupItems = new List<Group>(new List<Group>
+            GroupItems = new List<Group>
             {
-                new Group {Group_Name = defen , IsBusy = true},
-                new Group {Group_Name = defen , IsBusy = true},
-                new Group {Group_Name = defen , IsBusy = true},
-                new Group {Group_Name = defen , IsBusy = true},
-                new Group {Group_Name = defen , IsBusy = true},
-                new Group {Group_Name = defen , IsBusy = true}
-            });
+                new Group {Group_Name = placeholder , IsBusy = true},
+                new Group {Group_Name = placeholder , IsBusy = true},
+                new Group {Group_Name = placeholder , IsBusy = true},
+                new Group {Group_Name = placeholder , IsBusy = true},
+                new Group {Group_Name = placeholder , IsBusy = true},
+                new Group {Group_Name = placeholder , IsBusy = true}
+            };
 
             IsBusy = true;
            
@@ -72,8 +72,7 @@ namespace LanroLin.ViewModel
 
             await Task.Run(async () =>
             {
-                List<Group> groupsTask = await new WebServices().GetGroups(0);
-                return GroupItems = groupsTask;
+                return GroupItems = await new WebServices().GetGroups(0);
             }).ContinueWith(x =>
             {
                 GetProducts(GroupItems[0].Group_No);

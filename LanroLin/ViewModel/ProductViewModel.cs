@@ -23,18 +23,18 @@ namespace LanroLin.ViewModel
             //loading page state
             GroupProductsPage.Instance.StartRefresh();
 
-            string defen = "xxxxx";
+            string placeholder = "xxxxx";
 
             //List for list view
-            ProductItems = new ObservableCollection<Product>(new List<Product>
+            ProductItems = new ObservableCollection<Product>
             {
-                new Product { Name = defen , IsBusy = true},
-                new Product { Name = defen , IsBusy = true},
-                new Product { Name = defen , IsBusy = true},
-                new Product { Name = defen , IsBusy = true},
-                new Product { Name = defen , IsBusy = true},
-                new Product { Name = defen , IsBusy = true}
-            });
+                new Product { Name = placeholder , IsBusy = true},
+                new Product { Name = placeholder , IsBusy = true},
+                new Product { Name = placeholder , IsBusy = true},
+                new Product { Name = placeholder , IsBusy = true},
+                new Product { Name = placeholder , IsBusy = true},
+                new Product { Name = placeholder , IsBusy = true}
+            };
 
             IsBusy = true;
 
