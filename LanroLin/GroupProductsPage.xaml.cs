@@ -17,18 +17,18 @@ namespace LanroLin
 	{
 		public ObservableCollection<Product> products;
 		public ObservableCollection<Product> rangeList;
-		public ObservableCollection<Product> temp = new ObservableCollection<Product>();
+		public ObservableCollection<Product> unfilteredProducts = new ObservableCollection<Product>();
 
 		public static GroupProductsPage Instance;
 
 		private WebServices services = new WebServices();
 
-		public static CancellationTokenSource Cts, Cts2;
+		public static CancellationTokenSource SearchCts, RangeCts;
 
-		public string GroupIndex;
+		public string GroupNo;
 		private string keyword;
 		private int currentIndex;
-		private int currentTempIndex;
+		private int unfilteredIndex;
 		private int indexToEdit;
 		private bool isChecked;
 		private bool isRange;
@@ -46,12 +46,12 @@ namespace LanroLin
 
 			Instance = this;
 			Title = group.Group_Name;
-			GroupIndex = group.Group_No;
+			GroupNo = group.Group_No;
 
-			ProductsListView.ItemTapped += (sender, itemm) =>
+			ProductsListView.ItemTapped += (sender, e) =>
 			{
 				((ListView)sender).SelectedItem = null;
-				var item = (Product)itemm.Item;
+				var item = (Product)e.Item;
 				// Items with this name are ignored on tap.
 				if (item.Name.Equals("xxxxx"))
 					return;
@@ -84,7 +84,7 @@ namespace LanroLin
 					// Kept so that clearing the search can restore the browsing offset to where
 					// paging of the full list stopped.
 					if (!isByName)
-						currentTempIndex = currentIndex;
+						unfilteredIndex = currentIndex;
 					// Setting IsRefreshing raises RefreshView_Refreshing. isRange makes that
 					// handler skip LoadCommand while a page is being appended.
 					isRange = true;
@@ -108,8 +108,8 @@ namespace LanroLin
 			var isNewSearch = currentIndex == 0;
 			// Cancels a pending token before starting a new request. The token is only read here,
 			// not created.
-			if(Cts != null && !Cts.IsCancellationRequested)
-				Cts.Cancel();
+			if(SearchCts != null && !SearchCts.IsCancellationRequested)
+				SearchCts.Cancel();
 			
 			if (!await App.IsConnected())
 			{
@@ -141,7 +141,7 @@ namespace LanroLin
 
 		private async Task<bool> ExecuteGetProductsRangeByName(string keyword)
 		{
-			rangeList = await services.GetGroupProductsByName(this.GroupIndex, keyword, currentIndex);
+			rangeList = await services.GetGroupProductsByName(this.GroupNo, keyword, currentIndex);
 
 			if (rangeList == null)
 			{
@@ -204,8 +204,8 @@ namespace LanroLin
 
 		public async Task GetProductsRange()
 		{
-			if(Cts2 != null && !Cts2.IsCancellationRequested)
-				Cts2.Cancel();
+			if(RangeCts != null && !RangeCts.IsCancellationRequested)
+				RangeCts.Cancel();
 			
 			if (!await App.IsConnected())
 			{
@@ -215,17 +215,16 @@ namespace LanroLin
 
 			if (await ExecuteGetProductsRange())
 			{
-				// temp is rebuilt as a full copy of products after each appended page. It is the
-				// unfiltered list that SearchBar_OnTextChanged restores when the search text is
-				// cleared.
-				temp.Clear();
+				// unfilteredProducts is rebuilt as a full copy of products after each appended page.
+				// SearchBar_OnTextChanged restores it when the search text is cleared.
+				unfilteredProducts.Clear();
 
 				foreach (var p in rangeList)
 					products.Add(p);
 
 				foreach (var s in products)
 				{
-					this.temp.Add(s);
+					this.unfilteredProducts.Add(s);
 				}
 			}
 
@@ -235,7 +234,7 @@ namespace LanroLin
 
 		private async Task<bool> ExecuteGetProductsRange()
 		{
-			rangeList = await services.GetGroupProducts(this.GroupIndex, this.currentIndex);
+			rangeList = await services.GetGroupProducts(this.GroupNo, this.currentIndex);
 
 			if (rangeList == null)
 			{
@@ -294,22 +293,22 @@ namespace LanroLin
 
 			currentIndex = 0;
 
-			var k = searchBar.Text;
+			var text = searchBar.Text;
 			// Whitespace-only text is treated as empty. It restores the unfiltered snapshot and
 			// its paging offset.
-			if (!k.Trim().Equals(""))
+			if (!text.Trim().Equals(""))
 			{
 				isByName = true;
-				await GetProductsRangeByName(k);
+				await GetProductsRangeByName(text);
 			}
 			else
 			{
 				products.Clear();
 
-				foreach (var p in temp)
+				foreach (var p in unfilteredProducts)
 					products.Add(p);
 
-				currentIndex = currentTempIndex;
+				currentIndex = unfilteredIndex;
 
 				ProductsListView.ItemsSource = products;
 
@@ -446,11 +445,11 @@ namespace LanroLin
 
 			currentIndex = 0;
 
-			var k = searchBar.Text;
-			if (!k.Trim().Equals(""))
+			var text = searchBar.Text;
+			if (!text.Trim().Equals(""))
 			{
 				isByName = true;
-				await GetProductsRangeByName(k);
+				await GetProductsRangeByName(text);
 			}
 			else
 			{

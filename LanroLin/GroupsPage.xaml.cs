@@ -32,9 +32,9 @@ namespace LanroLin
             BindingContext = new GroupViewModel();
             // Clearing SelectedItem lets the same row be tapped again; placeholder rows named
             // "xxxxx" are ignored.
-            GroupsListView.ItemTapped += async (sender, itemm) => {
+            GroupsListView.ItemTapped += async (sender, e) => {
                 (sender as ListView).SelectedItem = null;
-                Group item = (Group)itemm.Item;  if (item.Group_Name.Equals("xxxxx"))
+                Group item = (Group)e.Item;  if (item.Group_Name.Equals("xxxxx"))
                 {
                     return;
                 }

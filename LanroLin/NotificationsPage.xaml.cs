@@ -20,7 +20,7 @@ namespace LanroLin
             InitializeComponent();
             // Clearing the selection lets the same row be tapped again without staying
             // highlighted.
-            NotificationsListView.ItemTapped += delegate ( object sender , ItemTappedEventArgs itemm )
+            NotificationsListView.ItemTapped += delegate ( object sender , ItemTappedEventArgs e )
             {
                 ( sender as ListView ).SelectedItem = null;
             };

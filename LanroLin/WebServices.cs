@@ -87,7 +87,7 @@ namespace LanroLin
 
         public async Task<ObservableCollection<Product>> GetGroupProductsByName(string group_No, string keyword, int index)
         {
-            GroupProductsPage.Cts = new CancellationTokenSource();
+            GroupProductsPage.SearchCts = new CancellationTokenSource();
             try
             {
                 ObservableCollection<Product> products = new ObservableCollection<Product>();
@@ -144,7 +144,7 @@ namespace LanroLin
 
         public async Task<ObservableCollection<Product>> GetGroupProducts(string group_No, int index)
         {
-            GroupProductsPage.Cts2 = new CancellationTokenSource();
+            GroupProductsPage.RangeCts = new CancellationTokenSource();
             try
             {
                 ObservableCollection<Product> products = new ObservableCollection<Product>();

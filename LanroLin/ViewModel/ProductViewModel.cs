@@ -38,14 +38,14 @@ namespace LanroLin.ViewModel
 
             IsBusy = true;
 
-            ProductItems = await new WebServices().GetGroupProducts(GroupProductsPage.Instance.GroupIndex, 0);
+            ProductItems = await new WebServices().GetGroupProducts(GroupProductsPage.Instance.GroupNo, 0);
 
             if (productItems!=null &&  productItems.Count > 0)
             {
-                GroupProductsPage.Instance.temp.Clear();
+                GroupProductsPage.Instance.unfilteredProducts.Clear();
                 foreach(Product product in productItems)
                 {
-                    GroupProductsPage.Instance.temp.Add(product);
+                    GroupProductsPage.Instance.unfilteredProducts.Add(product);
                 }
             }
 
