@@ -44,42 +44,42 @@ namespace LanroLin
 
             productsList = new ObservableCollection<Product>();
 
-            ProductsCollection.SelectionChanged += (object sender, SelectionChangedEventArgs item) =>
+            ProductsCollection.SelectionChanged += (object sender, SelectionChangedEventArgs e) =>
             {
-                var i = sender as CollectionView;
+                var collectionView = sender as CollectionView;
 
-                if(i.SelectedItem == null)
+                if(collectionView.SelectedItem == null)
                 {
                     return;
                 }
               
-                var item2 = item.CurrentSelection.FirstOrDefault() as Product;
+                var product = e.CurrentSelection.FirstOrDefault() as Product;
                 // Selecting an item named "xxxxx" does nothing.
-                if (item2.Name == "xxxxx")
+                if (product.Name == "xxxxx")
                 {
                     return;
                 }
-                bool f = false;
+                bool isInCart = false;
                 // Products already in the cart open in edit mode with the cart copy, so the saved
                 // choices are shown. indexToEdit records which slot EditProduct will replace.
                 for (int j = 0; j < Cart.Count; j++)
                 {
-                    if (Cart[j].Item_No == item2.Item_No)
+                    if (Cart[j].Item_No == product.Item_No)
                     {
                         indexToEdit = j;
                         Navigation.PushAsync(new ProductDetailsPage(Cart[j], this, true));
-                        f = true;
+                        isInCart = true;
                         break;
                     }
                 }
-                if (!f)
+                if (!isInCart)
                 {
-                    Navigation.PushAsync(new ProductDetailsPage(item2, this, false));
+                    Navigation.PushAsync(new ProductDetailsPage(product, this, false));
                 }
 
                 // Clearing the selection lets the same product be tapped again. It also fires
                 // SelectionChanged once more, and the null check above ignores that call.
-                i.SelectedItem = null;
+                collectionView.SelectedItem = null;
             };
 
 
@@ -244,11 +244,11 @@ namespace LanroLin
 
         private void ImageProduct_Clicked(object sender, EventArgs e)
         {
-            object b = ((Button)sender).BindingContext;
-            if (b != null)
+            object context = ((Button)sender).BindingContext;
+            if (context != null)
             {
-                Group s = b as Group;
-                DisplayAlert("ok", s.Group_Name, "ok");
+                Group group = context as Group;
+                DisplayAlert("ok", group.Group_Name, "ok");
             }
         }
 

@@ -44,30 +44,30 @@ namespace LanroLin
 
             NavigationPage.SetHasNavigationBar(this, false);
 
-            var tab1 = new NavigationPage(MainInstance)
+            var homeTab = new NavigationPage(MainInstance)
             {
                 IconImageSource = "home.png",
                 Title = "الرئيسية"
             };
 
-            var tab3 = new NavigationPage(CartInstance)
+            var cartTab = new NavigationPage(CartInstance)
             {
                 IconImageSource = "bagg.png",
                 Title = "السلة"
             };
 
-            var tab4 = new NavigationPage(NotificationsInstance)
+            var notificationsTab = new NavigationPage(NotificationsInstance)
             {
                 IconImageSource = "bell.png",
                 Title = "الاشعارات"
             };
 
-            Children.Add(tab1);
-            Children.Add(tab3);
-            Children.Add(tab4);
+            Children.Add(homeTab);
+            Children.Add(cartTab);
+            Children.Add(notificationsTab);
 
 
-            CurrentPage = tab1;
+            CurrentPage = homeTab;
 
 
 
