@@ -74,10 +74,10 @@ namespace LanroLin
             try
             {
                 var url = SERVER_ADDRESS.Replace("*", "eu.ngrok") + "/api/shopping/user/DeleteNotifications/" + id;
-                var client2 = new HttpClient();
-                client2.Timeout = TimeSpan.FromSeconds(30);
-                HttpResponseMessage response1 = await client2.PostAsync(new Uri(url), null);
-                var result = await response1.Content.ReadAsStringAsync();
+                var client = new HttpClient();
+                client.Timeout = TimeSpan.FromSeconds(30);
+                HttpResponseMessage response = await client.PostAsync(new Uri(url), null);
+                var result = await response.Content.ReadAsStringAsync();
             }
             catch (Exception ex)
             {
@@ -127,8 +127,7 @@ namespace LanroLin
 
                 else if (response.IsSuccessStatusCode)
                 {
-                    string result = await response.Content.ReadAsStringAsync();
-                    products = JsonConvert.DeserializeObject<ObservableCollection<Product>>(result);
+                    products = JsonConvert.DeserializeObject<ObservableCollection<Product>>(responsemsg);
                     return products;
                 }else
                 {
@@ -182,8 +181,7 @@ namespace LanroLin
                 }
                 else if (response.IsSuccessStatusCode)
                 {
-                    string result = await response.Content.ReadAsStringAsync();
-                    products = JsonConvert.DeserializeObject<ObservableCollection<Product>>(result);
+                    products = JsonConvert.DeserializeObject<ObservableCollection<Product>>(responsemsg);
                     return products;
                 }
                 else
@@ -328,8 +326,7 @@ namespace LanroLin
                 }
                 if (response.IsSuccessStatusCode)
                 {
-                    string result = await response.Content.ReadAsStringAsync();
-                    user = JsonConvert.DeserializeObject<User>(result);
+                    user = JsonConvert.DeserializeObject<User>(responsemsg);
                     return user;
                 }else
                 {
@@ -347,7 +344,7 @@ namespace LanroLin
         {
             try
             {
-                ObservableCollection<Notification> supportList = new ObservableCollection<Notification>();
+                ObservableCollection<Notification> notifications = new ObservableCollection<Notification>();
                 string url = SERVER_ADDRESS.Replace("*", "eu.ngrok") + "/api/shopping/user/GetNotifications/" + id;
                 var httpClient = new HttpClient();
                 httpClient.Timeout = TimeSpan.FromSeconds(30);
@@ -357,38 +354,37 @@ namespace LanroLin
                 if (responsemsg.Contains("نسخة غير مرخصة"))
                 {
                     responsemsg = "نسخة غير مرخصة";
-                    supportList.Add(new Notification(responsemsg));
-                    return supportList;
+                    notifications.Add(new Notification(responsemsg));
+                    return notifications;
                 }
                 else
                 if (responsemsg.Contains("No type was found that matches the controller named") ||
                     responsemsg.Contains("The resource you are looking for has been removed"))
                 {
                     responsemsg = "UPDATE";
-                    supportList.Add(new Notification(responsemsg));
-                    return supportList;
+                    notifications.Add(new Notification(responsemsg));
+                    return notifications;
                 }
                 if (responsemsg.Contains("EMPTY"))
                 {
                     responsemsg = "EMPTY";
-                    supportList.Add(new Notification(responsemsg));
-                    return supportList;
+                    notifications.Add(new Notification(responsemsg));
+                    return notifications;
                 }
                 if (responsemsg.Contains("Error:"))
                 {
-                    supportList.Add(new Notification(responsemsg));
-                    return supportList;
+                    notifications.Add(new Notification(responsemsg));
+                    return notifications;
                 }
 
                 else if (response.IsSuccessStatusCode)
                 {
-                    string result = await response.Content.ReadAsStringAsync();
-                    supportList = JsonConvert.DeserializeObject<ObservableCollection<Notification>>(result);
-                    return supportList;
+                    notifications = JsonConvert.DeserializeObject<ObservableCollection<Notification>>(responsemsg);
+                    return notifications;
                 }else
                 {
-                    supportList.Add(new Notification(responsemsg));
-                    return supportList;
+                    notifications.Add(new Notification(responsemsg));
+                    return notifications;
                 }
             }
             catch (Exception ex)
@@ -436,8 +432,7 @@ namespace LanroLin
 
                 else if (response.IsSuccessStatusCode)
                 {
-                    string result = await response.Content.ReadAsStringAsync();
-                    supportList = JsonConvert.DeserializeObject<List<Support>>(result);
+                    supportList = JsonConvert.DeserializeObject<List<Support>>(responsemsg);
                     return supportList;
                 }else
                 {
@@ -491,8 +486,7 @@ namespace LanroLin
 
                 else if (response.IsSuccessStatusCode)
                 {
-                    string result = await response.Content.ReadAsStringAsync();
-                    commercials = JsonConvert.DeserializeObject<List<Commercial>>(result);
+                    commercials = JsonConvert.DeserializeObject<List<Commercial>>(responsemsg);
                     return commercials;
                 }else
                 {
@@ -545,8 +539,7 @@ namespace LanroLin
 
                 else if (response.IsSuccessStatusCode)
                 {
-                    string result = await response.Content.ReadAsStringAsync();
-                    groups = JsonConvert.DeserializeObject<List<Group>>(result);                   
+                    groups = JsonConvert.DeserializeObject<List<Group>>(responsemsg);                   
                     return groups;
                 }else
                 {
