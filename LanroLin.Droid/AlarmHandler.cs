@@ -12,8 +12,8 @@ namespace LanroLin.Droid
             // message may still be null if absent.
             if (intent?.Extras != null)
             {
-                string title = intent.GetStringExtra("title");
-                string message = intent.GetStringExtra("message");
+                string title = intent.GetStringExtra(AndroidNotificationManager.TitleKey);
+                string message = intent.GetStringExtra(AndroidNotificationManager.MessageKey);
 
                 // Falls back to a new manager when no shared Instance exists yet, e.g. when the
                 // receiver fires before the app set one up.

@@ -20,10 +20,10 @@ namespace LanroLin.Droid
         /// </summary>
         public void DeleteUserFile(string keyword)
         {
-            var dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), keyword);
-            if (IsFileExist(dir))
+            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), keyword);
+            if (IsFileExist(path))
             {
-                File.Delete(dir);
+                File.Delete(path);
             }
         }
 
@@ -33,8 +33,8 @@ namespace LanroLin.Droid
         /// </summary>
         public string GetUserFile(string keyword)
         {
-            var dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), keyword);
-            using (var sr = File.OpenText(dir))
+            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), keyword);
+            using (var sr = File.OpenText(path))
             {
                 var read = new StringBuilder();
                 var line = "";
@@ -42,15 +42,14 @@ namespace LanroLin.Droid
                 {
                     read.Append(line);
                 }
-                dir = read.ToString();
-                return dir;
+                return read.ToString();
             }
         }
 
         public bool IsFileExist(string keyword)
         {
-            var dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), keyword);
-            if (File.Exists(dir))
+            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), keyword);
+            if (File.Exists(path))
             {
                 return true;
             }
@@ -63,8 +62,8 @@ namespace LanroLin.Droid
         /// </summary>
         public string WriteUserFile(string info, string keyword)
         {
-            var dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), keyword);
-            using (var sw = File.CreateText(dir))
+            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), keyword);
+            using (var sw = File.CreateText(path))
             {
                 sw.WriteLine(info);
                 sw.Close();

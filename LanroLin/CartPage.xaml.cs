@@ -196,17 +196,17 @@ namespace LanroLin
             List<Invoice> invoices = new List<Invoice>();
             foreach (Product p in MainPage.Cart)
             {
-                Invoice i = new Invoice();
+                Invoice invoice = new Invoice();
                 // The server receives the user name, the phone and the shopper's note together in
                 // this one field, with the note on its own line.
-                i.DeviceID = App.user.Username + " " + App.user.Phone + " \n " + note;
-                i.DeviceName = Xamarin.Essentials.DeviceInfo.Manufacturer + " " + Xamarin.Essentials.DeviceInfo.Name;
-                i.Item_No = p.Item_No;
-                i.ItemDetails_No = p.ItemDetails_No;
-                i.Time = DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss");
-                i.QuantitySold = p.QuantitySold;
-                i.ChargeValue = p.Charge_Value;
-                invoices.Add(i);
+                invoice.DeviceID = App.user.Username + " " + App.user.Phone + " \n " + note;
+                invoice.DeviceName = Xamarin.Essentials.DeviceInfo.Manufacturer + " " + Xamarin.Essentials.DeviceInfo.Name;
+                invoice.Item_No = p.Item_No;
+                invoice.ItemDetails_No = p.ItemDetails_No;
+                invoice.Time = DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss");
+                invoice.QuantitySold = p.QuantitySold;
+                invoice.ChargeValue = p.Charge_Value;
+                invoices.Add(invoice);
             }
             var result = await new WebServices().SendInvoice(invoices);
             // A null result is treated as a connection failure, and no other branch runs.

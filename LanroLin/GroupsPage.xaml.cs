@@ -122,8 +122,7 @@ namespace LanroLin
                 {
                     // Whichever Msg branch ran above, this chain still runs, so an "Error:" reply
                     // can also match one of these checks.
-                    bool success = await new WebServices().UpdateActivities();
-                    if (success)
+                    if (await new WebServices().UpdateActivities())
                     {
                         if (WebServices.SERVER_ADDRESS != App.activityList[0]._IP)
                         {
@@ -131,8 +130,7 @@ namespace LanroLin
                             if (!isChecked)
                             {
                                 isChecked = true;
-                                bool checker = await ExecuteGetGroupProducts(group);
-                                return checker;
+                                return await ExecuteGetGroupProducts(group);
                             }
                             await DisplayAlert("تنبيه", "المنظومة غير متصلة بالانترنت حاليا. \n حاول لاحقا", "ok");
                             return false;

@@ -78,18 +78,18 @@ namespace LanroLin {
 
             
 
-            string reuslt = await services.RegisterUser(user);
-            if (reuslt == null) {
+            string result = await services.RegisterUser(user);
+            if (result == null) {
                 await DisplayAlert("Network error", "حدث خطا اثناء الاتصال بالمنظومة", "ok");
                 return false;
-            } else if (reuslt == "Exist") {
+            } else if (result == "Exist") {
                 await DisplayAlert("تنبيه", "هذا المستخدم موجود بالفعل يرجى ادخال اسم مستخدم اخر", "ok");
                 return false;
-            } else if(reuslt.Contains("Error:")){
-                await DisplayAlert("تنبيه", reuslt, "ok");
+            } else if(result.Contains("Error:")){
+                await DisplayAlert("تنبيه", result, "ok");
                 return false;
 
-            }else if(reuslt.Contains("Tunnel") && reuslt.Contains("not found")){
+            }else if(result.Contains("Tunnel") && result.Contains("not found")){
                 if (await services.UpdateActivities()) {
                     // A changed address is worth one retry; if the address was already current,
                     // the service is treated as offline and no request is re-sent.
@@ -116,16 +116,16 @@ namespace LanroLin {
                 }
                 
                 
-            }else if(reuslt.Contains("نسخة غير مرخصة")) {
+            }else if(result.Contains("نسخة غير مرخصة")) {
                 await DisplayAlert("غير مرخص", "هذه المنظومة غير مرخصة", "ok");
                 return false;
-            } else if(reuslt.Contains("UPDATE")) {
+            } else if(result.Contains("UPDATE")) {
                 await DisplayAlert("تنبيه", "يرجى تحديث منظومة المحاسب ٣ الخاصة بالنشاط قبل استخدام هذه الميزة", "ok");
                 return false;
             } else {
                 // Any reply that matches none of the markers above is taken as the JSON of the
                 // created user.
-                App.user = JsonConvert.DeserializeObject<User>(reuslt);
+                App.user = JsonConvert.DeserializeObject<User>(result);
 
                 return true;
             }

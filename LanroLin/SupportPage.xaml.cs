@@ -24,10 +24,10 @@ namespace LanroLin
             SupportListView.ItemsSource = supports;
             this.SupportListView.ItemTapped += (sender, item) =>
             {
-                var lw = (ListView)sender;
+                var listView = (ListView)sender;
 
                 // Clearing the selection keeps the tapped row from staying highlighted.
-                lw.SelectedItem = null;
+                listView.SelectedItem = null;
 
             };
         }
