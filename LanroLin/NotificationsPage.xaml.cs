@@ -45,8 +45,7 @@ namespace LanroLin
                     // and the local Notifications list is not cleared here.
                     System.Threading.Tasks.Task.Run(async () =>
                     {
-                        WebServices webServices = new WebServices();
-                        await webServices.DeleteNotifications(App.user.ID);
+                        await new WebServices().DeleteNotifications(App.user.ID);
 
                     });//end of new Task 
 
