@@ -68,16 +68,24 @@ namespace LanroLin
                 CartImage.IsVisible = false;
                 CartTitle.IsVisible = false;
                 MySendButton.IsEnabled = true;
-                float total = 0;
-                foreach (Product p in MainPage.Cart)
-                {
-                    // Each Total is text with the amount first and a unit after a space. For "12.5
-                    // دينار", 12.5 is added. float.Parse uses the current culture.
-                    var split = p.Total.Split(' ');
-                    total += float.Parse(split[0]);
-                }
-                TotalText.Text = total.ToString() + " دينار";
+                TotalText.Text = CartTotalText();
             }
+        }
+
+        /// <summary>
+        /// The cart's grand total, as shown under the list.
+        /// </summary>
+        static string CartTotalText()
+        {
+            float total = 0;
+            foreach (Product p in MainPage.Cart)
+            {
+                // Each Total is text with the amount first and a unit after a space. For "12.5
+                // دينار", 12.5 is added. float.Parse uses the current culture.
+                var split = p.Total.Split(' ');
+                total += float.Parse(split[0]);
+            }
+            return total.ToString() + " دينار";
         }
         public void SetBadgeText(string text)
         {
@@ -127,7 +135,7 @@ namespace LanroLin
             }
             else
             {
-                TotalText.Text = MainPage.Cart.Sum(p => float.Parse(p.Total.Split(' ')[0])).ToString() + " دينار";
+                TotalText.Text = CartTotalText();
             }
             MainTabbedPage.CartInstance.SetBadgeText(MainPage.Cart.Count.ToString());
         }
